@@ -5,6 +5,11 @@ using System.Linq;
 namespace SelsaLin
 {
     /// <summary>
+    /// Создает запись подкласса DBItem по расширению Ext из потока
+    /// </summary>
+    public delegate DBItem LoadRecDelegate(EStream st, string Ext, DBItem Parent);
+
+    /// <summary>
     /// Tree node. A folder is any item whose Items is not null. Subclasses supply Ext, and LoadRec
     /// must be set before loading from a stream.
     /// </summary>

@@ -5,6 +5,26 @@ using System.Collections.Generic;
 namespace SelsaLin
 {
     /// <summary>
+    /// Есть ли препятствие в клетке (x, y)
+    /// </summary>
+    public delegate bool IsObstracleDelegate(int x, int y);
+
+    /// <summary>
+    /// Есть ли подсветка в клетке (x, y)
+    /// </summary>
+    public delegate bool IsLightingDelegate(int x, int y);
+
+    /// <summary>
+    /// Шаг трэка по четырем направлениям: moveDown - к y+1, moveRight - к x+1
+    /// </summary>
+    public enum TrackAction { moveUp, moveDown, moveLeft, moveRight }
+
+    /// <summary>
+    /// Шаг трэка по восьми направлениям
+    /// </summary>
+    public enum TrackAction8 { moveUp, moveDown, moveLeft, moveRight, moveUpLeft, moveUpRight, moveDownLeft, moveDownRight }
+
+    /// <summary>
     /// Класс для построения лабиринтов и трекирования на их основе
     /// </summary>
     public class Labyrinth
