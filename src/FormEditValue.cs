@@ -23,9 +23,6 @@ namespace SelsaLin
         {
             MinimumSize = new Size(150, 90);
             ClientSize = new Size(234, 62);
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
 
             tbValue.Location = new Point(8, 8);
             tbValue.Width = ClientSize.Width - 16;
