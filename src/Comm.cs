@@ -122,9 +122,7 @@ namespace SelsaLin
         /// <returns></returns>
         public static string GetMD5(string fPath, bool AddLen)
         {
-            // The stream is opened read-write because no FileAccess is given. A read-only file, or
-            // one another process holds open, can throw here.
-            FileStream FileCheck = new FileStream(fPath, System.IO.FileMode.Open);
+            FileStream FileCheck = new FileStream(fPath, System.IO.FileMode.Open, FileAccess.Read);
             byte[] hash = new MD5CryptoServiceProvider().ComputeHash(FileCheck);
             FileCheck.Close();
             string s = MD5String(hash);
@@ -146,7 +144,7 @@ namespace SelsaLin
             // GetMD5(fPath, AddLen).
             if (new FileInfo(fPath).Length <= MaxLen)
                 return GetMD5(fPath, AddLen);
-            FileStream FileCheck = new FileStream(fPath, System.IO.FileMode.Open);
+            FileStream FileCheck = new FileStream(fPath, System.IO.FileMode.Open, FileAccess.Read);
             byte[] b = new byte[MaxLen];
             // Only the first MaxLen bytes are hashed. Two large files with the same start and the
             // same length give the same result.
@@ -167,7 +165,7 @@ namespace SelsaLin
             long FileSz = new FileInfo(fPath).Length;
             if (FileSz <= MaxLen)
                 return GetMD5(fPath, AddLen);
-            FileStream FileCheck = new FileStream(fPath, System.IO.FileMode.Open);
+            FileStream FileCheck = new FileStream(fPath, System.IO.FileMode.Open, FileAccess.Read);
             // The window is centred in the file. For example, a file of 1000 bytes with MaxLen 200
             // hashes bytes 400 to 599.
             long z = (FileSz - MaxLen) / 2;
@@ -204,13 +202,14 @@ namespace SelsaLin
         public static void AppendFile(string fPathPart, string fPathDest)
         {
             int CntRead = 1024;
-            FileStream F1S = new FileStream(fPathPart, System.IO.FileMode.Open);
+            FileStream F1S = new FileStream(fPathPart, System.IO.FileMode.Open, FileAccess.Read);
             BinaryReader F1 = new BinaryReader(F1S);
 
-            FileStream F2S = new FileStream(fPathDest, System.IO.FileMode.Append);
-            BinaryWriter F2 = new BinaryWriter(F2S);
+            FileStream F2S = null;
             try
             {
+                F2S = new FileStream(fPathDest, System.IO.FileMode.Append);
+                BinaryWriter F2 = new BinaryWriter(F2S);
                 int i = 0;
                 // The Append mode already puts the position at the end of the file, so this seek
                 // does not move it.
@@ -233,6 +232,7 @@ namespace SelsaLin
             }
             catch
             {
+                throw;
             }
             finally
             {
@@ -240,7 +240,7 @@ namespace SelsaLin
                 {
                     // если f1s не закрыть, то тогла файлПм невозможно - ошибка доступа к файлу
                     F1S.Dispose();
-                    F2S.Dispose();
+                    if (F2S != null) F2S.Dispose();
                 }
                 catch
                 {
@@ -259,16 +259,17 @@ namespace SelsaLin
         public static void UnionFiles(string fPath1, string fPath2, string fPathDest)
         {
             int CntRead = 1024;
-            FileStream F1S = new FileStream(fPath1, System.IO.FileMode.Open);
+            FileStream F1S = new FileStream(fPath1, System.IO.FileMode.Open, FileAccess.Read);
             BinaryReader F1 = new BinaryReader(F1S);
 
-            FileStream F2S = new FileStream(fPath2, System.IO.FileMode.Open);
-            BinaryReader F2 = new BinaryReader(F2S);
-
-            FileStream F3S = new FileStream(fPathDest, System.IO.FileMode.Create);
-            BinaryWriter F3 = new BinaryWriter(F3S);
+            FileStream F2S = null, F3S = null;
             try
             {
+                F2S = new FileStream(fPath2, System.IO.FileMode.Open, FileAccess.Read);
+                BinaryReader F2 = new BinaryReader(F2S);
+
+                F3S = new FileStream(fPathDest, System.IO.FileMode.Create);
+                BinaryWriter F3 = new BinaryWriter(F3S);
                 int i = 0;
                 while (i < F1S.Length)
                 {
@@ -295,6 +296,7 @@ namespace SelsaLin
             }
             catch
             {
+                throw;
             }
             finally
             {
@@ -302,8 +304,8 @@ namespace SelsaLin
                 {
                     // если f1s не закрыть, то файл потом невозможно - ошибка доступа к файлу
                     F1S.Dispose();
-                    F2S.Dispose();
-                    F3S.Dispose();
+                    if (F2S != null) F2S.Dispose();
+                    if (F3S != null) F3S.Dispose();
                 }
                 catch
                 {
@@ -320,10 +322,11 @@ namespace SelsaLin
         /// <returns></returns>
         public static string GetValidFileName(string text)
         {
-            // Only these eight characters are removed. The asterisk, control characters and
-            // reserved names such as CON pass through unchanged.
-            return text.Replace("\\", "").Replace("/", "").Replace(":", "").Replace("?", "").Replace
-                ("\"", "").Replace("<", "").Replace(">", "").Replace("|", "");
+            // These nine characters and the control characters are removed. Reserved names such as
+            // CON pass through unchanged.
+            string s = text.Replace("\\", "").Replace("/", "").Replace(":", "").Replace("?", "").Replace
+                ("\"", "").Replace("<", "").Replace(">", "").Replace("|", "").Replace("*", "");
+            return new string(Array.FindAll(s.ToCharArray(), c => c >= ' '));
         }
 
         /// <summary>

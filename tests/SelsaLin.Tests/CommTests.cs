@@ -95,6 +95,13 @@ namespace SelsaLin.Tests
             // центр файла: (10 - 4) / 2 = 3
             Assert.Equal(Comm.GetMD5("3456") + "_10", Comm.GetMD5InCenterFile(f, true, 4));
             Assert.Equal(Comm.GetMD5("0123456789"), Comm.GetMD5InCenterFile(f, false, 20));
+            // файл открыт другим читателем, который не разрешает запись
+            using (new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal(Comm.GetMD5("0123456789"), Comm.GetMD5(f, false));
+                Assert.Equal(Comm.GetMD5("0123"), Comm.GetMD5(f, false, 4));
+                Assert.Equal(Comm.GetMD5("3456"), Comm.GetMD5InCenterFile(f, false, 4));
+            }
         }
 
         [Fact]
@@ -102,16 +109,22 @@ namespace SelsaLin.Tests
         {
             string big = new string('a', 1500) + "b";
             string a = File("a", big), b = File("b", "xyz"), c = Path.Combine(dir, "c");
-            Comm.UnionFiles(a, b, c);
-            Assert.Equal(big + "xyz", System.IO.File.ReadAllText(c));
-            Comm.AppendFile(a, b);
+            // первый файл открыт другим читателем, который не разрешает запись
+            using (new FileStream(a, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Comm.UnionFiles(a, b, c);
+                Assert.Equal(big + "xyz", System.IO.File.ReadAllText(c));
+                Comm.AppendFile(a, b);
+            }
             Assert.Equal("xyz" + big, System.IO.File.ReadAllText(b));
+            // запись на полный диск
+            Assert.Throws<IOException>(() => Comm.UnionFiles(a, b, "/dev/full"));
         }
 
         [Fact]
         public void FileNames()
         {
-            Assert.Equal("ab*c.txt", Comm.GetValidFileName("a\\b/:*?\"<>|c.txt"));
+            Assert.Equal("abc.txt", Comm.GetValidFileName("a\\b/:*?\"<>|c.txt"));
             Assert.True(Comm.FileNameIsValid("report 1.txt"));
             Assert.False(Comm.FileNameIsValid("a?.txt"));
             Assert.Equal("a.tar", Comm.GetFileName(Path.Combine("dir", "a.tar.gz")));
