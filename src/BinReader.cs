@@ -225,13 +225,12 @@ namespace SelsaLin
                 // The size travels as two shorts, so sides above 32767 cannot round-trip.
                 int w = ReadShort();
                 int h = ReadShort();
-                // The new bitmap's default format must match the one the writer locked with, or
-                // the pixel bytes are misread.
+                byte[] mas = ReadMas();
+                // The new bitmap's default format, 32bpp ARGB, is the one the writer locked with.
                 Bitmap bitm = new Bitmap(w, h);
                 Rectangle rect = new Rectangle(0, 0, bitm.Width, bitm.Height);
                 BitmapData bmpData = bitm.LockBits(rect, ImageLockMode.ReadWrite, bitm.PixelFormat);
                 IntPtr ptr = bmpData.Scan0;
-                byte[] mas = ReadMas();
                 // A shorter block than the full image is allowed and fills only the first rows;
                 // only a longer one is rejected.
                 if (mas != null && mas.Length > Math.Abs(bmpData.Stride) * bitm.Height)

@@ -106,7 +106,8 @@ namespace SelsaLin
         public void WriteBmp(Bitmap bmp)
         {
             Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
-            BitmapData bmpData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
+            // Always 32bpp ARGB, the default format of the bitmap BinReader.ReadBmp creates.
+            BitmapData bmpData = bmp.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             IntPtr ptr = bmpData.Scan0;
             int L = bmpData.Stride * bmp.Height;
             byte[] buf = new byte[L];

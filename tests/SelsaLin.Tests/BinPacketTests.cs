@@ -27,6 +27,10 @@ namespace SelsaLin.Tests
             Bitmap bmp = new Bitmap(2, 2);
             bmp.SetPixel(1, 0, Color.Red);
             w2.WriteBmp(bmp);
+            // 24-битный рисунок, как загруженный из файла
+            Bitmap bmp24 = new Bitmap(3, 1, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            bmp24.SetPixel(2, 0, Color.Lime);
+            w2.WriteBmp(bmp24);
 
             BinReader r = new BinReader(new byte[0]);
             r.New((w1 + w2).buf);
@@ -44,6 +48,9 @@ namespace SelsaLin.Tests
             Bitmap back = r.ReadBmp();
             Assert.Equal(Color.Red.ToArgb(), back.GetPixel(1, 0).ToArgb());
             Assert.Equal(0, back.GetPixel(0, 0).ToArgb());
+            back = r.ReadBmp();
+            Assert.Equal(Color.Lime.ToArgb(), back.GetPixel(2, 0).ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), back.GetPixel(0, 0).ToArgb());
             Exception e = Assert.ThrowsAny<Exception>(() => r.ReadByte());
             Assert.StartsWith("Ошибка разбора пакета", e.Message);
         }
