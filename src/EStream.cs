@@ -53,8 +53,7 @@ namespace SelsaLin
             try
             {
                 int L = r.ReadInt32();
-                for (int i = 0; i < L; i++)
-                    s += r.ReadChar();
+                s = new string(r.ReadChars(L));
             }
             catch
             { }
@@ -62,7 +61,7 @@ namespace SelsaLin
         }
         /// <summary>
         /// Null is saved as length 0, so it loads back as an empty string. The length counts chars,
-        /// and each char goes through the writer's encoding.
+        /// and the chars go through the writer's encoding together, so surrogate pairs stay whole.
         /// </summary>
         public void SaveStr(string s)
         {
@@ -71,8 +70,8 @@ namespace SelsaLin
                 L = s.Length;
 
             w.Write(L);
-            for (int i = 0; i < L; i++)
-                w.Write(s[i]);
+            if (L > 0)
+                w.Write(s.ToCharArray());
 
         }
         /// <summary>

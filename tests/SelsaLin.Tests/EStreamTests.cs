@@ -28,6 +28,7 @@ namespace SelsaLin.Tests
             st.OpenSave();
             st.SaveStr("Имя");
             st.SaveStr(null);
+            st.SaveStr("смайл \U0001F600");
             st.SaveInt(-5);
             st.SaveDouble(0.5);
             st.SaveByte(200);
@@ -41,6 +42,7 @@ namespace SelsaLin.Tests
             st = Load();
             Assert.Equal("Имя", st.LoadStr());
             Assert.Equal("", st.LoadStr());
+            Assert.Equal("смайл \U0001F600", st.LoadStr());
             Assert.Equal(-5, st.LoadInt());
             Assert.Equal(0.5, st.LoadDouble());
             Assert.Equal(200, st.LoadByte());
