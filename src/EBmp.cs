@@ -442,6 +442,7 @@ namespace SelsaLin
             // Width and height are passed explicitly so the source is drawn at its pixel size
             // regardless of its resolution.
             g.DrawImage(bmpSource, 0, 0, bmpSource.Width, bmpSource.Height);
+            g.Dispose();
 
             return bmp32bit;
         }

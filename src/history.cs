@@ -17,8 +17,8 @@ namespace SelsaLin
             set
             {
                 // A size below 1 throws before any entry is trimmed.
+                if (value < 1) throw new Exception("Ошибка объекта истории: Максимальный размер истории не может быть меньше 1");
                 maxLen = value;
-                if (maxLen < 1) throw new Exception("Ошибка объекта истории: Максимальный размер истории не может быть меньше 1");
                 if (hst.Count > maxLen)
                 {  // удаляем наиболее ранние записи из истории, превышающие maxLength
                     // Drop the n oldest entries and shift the active index by the same amount so
