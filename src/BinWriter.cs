@@ -23,7 +23,7 @@ namespace SelsaLin
         /// </summary>
         public byte[] buf { get { return bl.ToArray(); } }
         // Дополнение буфера
-        public void AddBufWriterMas(Byte[] YBinWriterBuf) { for (int i = 0; i < YBinWriterBuf.Length; i++) bl.Add(YBinWriterBuf[i]); }
+        public void AddBufWriterMas(Byte[] mas) { for (int i = 0; i < mas.Length; i++) bl.Add(mas[i]); }
 
         protected List<byte> bl = new List<byte>();
 
