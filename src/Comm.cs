@@ -227,12 +227,7 @@ namespace SelsaLin
                     if (i >= F1S.Length)
                         break;
                 }
-                i = 0;
                 F2.Flush();
-            }
-            catch
-            {
-                throw;
             }
             finally
             {
@@ -293,10 +288,6 @@ namespace SelsaLin
                     i = i + CntRead;
                 }
                 F3.Flush();
-            }
-            catch
-            {
-                throw;
             }
             finally
             {
