@@ -596,7 +596,7 @@ namespace SelsaLin
                 for (int i = 0; i < sh; i++)
                 {
                     // Columns are reversed: left and right swap, rows stay.
-                    clr[j, i] = sClr[sw - 1 - j, i]; ;
+                    clr[j, i] = sClr[sw - 1 - j, i];
                 }
             return ClrMtrToBmp(clr);
         }
@@ -612,11 +612,9 @@ namespace SelsaLin
         /// </summary>
         static public Bitmap Resize(Bitmap sBmp, int w, int h)
         {
-            Bitmap nBmp;
             // Creates a scaled copy and leaves the source unchanged; a width or height of 0 makes
             // the Bitmap constructor throw.
-            nBmp = new Bitmap(sBmp, w, h);
-            return nBmp;
+            return new Bitmap(sBmp, w, h);
         }
 
 
@@ -626,8 +624,8 @@ namespace SelsaLin
         static public Bitmap Resize(Bitmap sBmp, double percent)
         {
             // Sizes are truncated toward zero. Example: 333x200 at 50 percent becomes 166x100.
-            int w = (int)((double)sBmp.Width / 100d * percent);
-            int h = (int)((double)sBmp.Height / 100d * percent);
+            int w = (int)(sBmp.Width / 100d * percent);
+            int h = (int)(sBmp.Height / 100d * percent);
             return Resize(sBmp, w, h);
         }
 
@@ -639,7 +637,7 @@ namespace SelsaLin
         {
             // Height keeps the aspect ratio and is truncated. Example: 800x600 to width 400 gives
             // height 300.
-            int h = (int)((double)sBmp.Height * ((double)w / (double)sBmp.Width));
+            int h = (int)(sBmp.Height * ((double)w / sBmp.Width));
             return Resize(sBmp, w, h);
         }
 
@@ -651,7 +649,7 @@ namespace SelsaLin
         {
             // Width keeps the aspect ratio and is truncated. Example: 800x600 to height 300 gives
             // width 400.
-            int w = (int)((double)sBmp.Width * ((double)h / (double)sBmp.Height));
+            int w = (int)(sBmp.Width * ((double)h / sBmp.Height));
             return Resize(sBmp, w, h);
         }
 
@@ -664,8 +662,8 @@ namespace SelsaLin
             // Each value is the percentage that makes one side fit its limit, and the smaller one
             // makes both fit. Example: 1000x500 into 300x300 gives 30 and 60, so 30 percent,
             // 300x150. A source smaller than the limits is enlarged.
-            double px = (double)maxW / (double)sBmp.Width * 100d;
-            double py = (double)maxH / (double)sBmp.Height * 100d;
+            double px = (double)maxW / sBmp.Width * 100d;
+            double py = (double)maxH / sBmp.Height * 100d;
             if (px < py)
                 return Resize(sBmp, px);
             else
