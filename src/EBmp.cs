@@ -84,8 +84,8 @@ namespace SelsaLin
                     // Byte offset of pixel (i, j): 4 bytes per pixel within a row, rows Stride
                     // bytes apart. Example: with Stride 40, pixel (3, 2) starts at 12 + 80 = 92,
                     // and bytes 92..95 are B, G, R, A.
-                    int ALFA = i * 4 + j * l.bmpData.Stride;
-                    clr[i, j] = Color.FromArgb(l.rgbValues[ALFA + 3], l.rgbValues[ALFA + 2], l.rgbValues[ALFA + 1], l.rgbValues[ALFA]);
+                    int ofs = i * 4 + j * l.bmpData.Stride;
+                    clr[i, j] = Color.FromArgb(l.rgbValues[ofs + 3], l.rgbValues[ofs + 2], l.rgbValues[ofs + 1], l.rgbValues[ofs]);
                 }
 
             //unblocking
@@ -129,10 +129,10 @@ namespace SelsaLin
                 for (int j = 0; j < h; j++)
                     for (int i = 0; i < w; i++)
                     {
-                        int ALFA = i * 4 + j * l.bmpData.Stride;
-                        double RED = l.rgbValues[ALFA + 2];
-                        double GREEN = l.rgbValues[ALFA + 1];
-                        double BLUE = l.rgbValues[ALFA];
+                        int ofs = i * 4 + j * l.bmpData.Stride;
+                        double RED = l.rgbValues[ofs + 2];
+                        double GREEN = l.rgbValues[ofs + 1];
+                        double BLUE = l.rgbValues[ofs];
                         // The three weights sum to 0.9999, so white gives 254.97, which
                         // Convert.ToByte rounds to 255. Example: R 10, G 20, B 30 gives 19.998,
                         // stored as 20.
@@ -143,10 +143,10 @@ namespace SelsaLin
                 for (int j = 0; j < h; j++)
                     for (int i = 0; i < w; i++)
                     {
-                        int ALFA = i * 4 + j * l.bmpData.Stride;
-                        double RED = l.rgbValues[ALFA + 2];
-                        double GREEN = l.rgbValues[ALFA + 1];
-                        double BLUE = l.rgbValues[ALFA];
+                        int ofs = i * 4 + j * l.bmpData.Stride;
+                        double RED = l.rgbValues[ofs + 2];
+                        double GREEN = l.rgbValues[ofs + 1];
+                        double BLUE = l.rgbValues[ofs];
                         // Weights sum to 1, so results stay within 0..255; alpha is ignored.
                         // Example: R 10, G 20, B 30 gives 3 + 11.8 + 3.3 = 18.1, stored as 18.
                         b = System.Convert.ToByte(0.30 * RED + 0.59 * GREEN + 0.11 * BLUE);
@@ -209,10 +209,10 @@ namespace SelsaLin
                 for (int j = 0; j < h; j++)
                     for (int i = 0; i < w; i++)
                     {
-                        int ALFA = i * 4 + j * l.bmpData.Stride;
-                        double RED = l.rgbValues[ALFA + 2];
-                        double GREEN = l.rgbValues[ALFA + 1];
-                        double BLUE = l.rgbValues[ALFA];
+                        int ofs = i * 4 + j * l.bmpData.Stride;
+                        double RED = l.rgbValues[ofs + 2];
+                        double GREEN = l.rgbValues[ofs + 1];
+                        double BLUE = l.rgbValues[ofs];
                         byte b=System.Convert.ToByte(0.3333 * RED + 0.3333 * GREEN + 0.3333 * BLUE);
                         // Strictly below porog is black, so a threshold of 0 makes every point
                         // white, and with 255 only brightness 255 stays white.
@@ -222,10 +222,10 @@ namespace SelsaLin
                 for (int j = 0; j < h; j++)
                     for (int i = 0; i < w; i++)
                     {
-                        int ALFA = i * 4 + j * l.bmpData.Stride;
-                        double RED = l.rgbValues[ALFA + 2];
-                        double GREEN = l.rgbValues[ALFA + 1];
-                        double BLUE = l.rgbValues[ALFA];
+                        int ofs = i * 4 + j * l.bmpData.Stride;
+                        double RED = l.rgbValues[ofs + 2];
+                        double GREEN = l.rgbValues[ofs + 1];
+                        double BLUE = l.rgbValues[ofs];
                         byte b = System.Convert.ToByte(0.30 * RED + 0.59 * GREEN + 0.11 * BLUE);                        
                         mtr[i, j] = (b < porog);
                     }
@@ -261,11 +261,11 @@ namespace SelsaLin
             for (int j = 0; j < h; j++)
                 for (int i = 0; i < w; i++)
                 {
-                    int alfa_ch = i * 4 + j * l.bmpData.Stride;
-                    l.rgbValues[alfa_ch] = mtr[i, j].B;
-                    l.rgbValues[alfa_ch + 1] = mtr[i, j].G;
-                    l.rgbValues[alfa_ch + 2] = mtr[i, j].R;
-                    l.rgbValues[alfa_ch + 3] = mtr[i, j].A;
+                    int ofs = i * 4 + j * l.bmpData.Stride;
+                    l.rgbValues[ofs] = mtr[i, j].B;
+                    l.rgbValues[ofs + 1] = mtr[i, j].G;
+                    l.rgbValues[ofs + 2] = mtr[i, j].R;
+                    l.rgbValues[ofs + 3] = mtr[i, j].A;
                 }
 
             //unblocking and COPY
@@ -291,12 +291,12 @@ namespace SelsaLin
             for (int j = 0; j < h; j++)
                 for (int i = 0; i < w; i++)
                 {
-                    int alfa_ch = i * 4 + j * l.bmpData.Stride;
-                    l.rgbValues[alfa_ch] = mtr[i, j];
-                    l.rgbValues[alfa_ch + 1] = mtr[i, j];
-                    l.rgbValues[alfa_ch + 2] = mtr[i, j];
+                    int ofs = i * 4 + j * l.bmpData.Stride;
+                    l.rgbValues[ofs] = mtr[i, j];
+                    l.rgbValues[ofs + 1] = mtr[i, j];
+                    l.rgbValues[ofs + 2] = mtr[i, j];
                     // The same value goes into B, G and R, and every point is fully opaque.
-                    l.rgbValues[alfa_ch + 3] = 255;
+                    l.rgbValues[ofs + 3] = 255;
                 }
 
             //unblocking and COPY
@@ -322,15 +322,15 @@ namespace SelsaLin
             for (int j = 0; j < h; j++)
                 for (int i = 0; i < w; i++)
                 {
-                    int alfa_ch = i * 4 + j * l.bmpData.Stride;
+                    int ofs = i * 4 + j * l.bmpData.Stride;
                     byte b=255;
                     // true becomes black (0) and false white (255), matching BmpToBWMtr, where
                     // true means below the threshold.
                     if (mtr[i, j]) b = 0;
-                    l.rgbValues[alfa_ch] = b;
-                    l.rgbValues[alfa_ch + 1] = b;
-                    l.rgbValues[alfa_ch + 2] = b;
-                    l.rgbValues[alfa_ch + 3] = 255;
+                    l.rgbValues[ofs] = b;
+                    l.rgbValues[ofs + 1] = b;
+                    l.rgbValues[ofs + 2] = b;
+                    l.rgbValues[ofs + 3] = 255;
                 }
 
             //unblocking and COPY
