@@ -67,13 +67,13 @@ namespace SelsaLin
             {
                 if (Parent == null) return Name;
                 DBItem db = Parent;
-                string FPath = this.Name;
+                string RecPath = this.Name;
                 while (db != null)
                 {
-                    FPath = db.Name + "\\" + FPath;
+                    RecPath = db.Name + "\\" + RecPath;
                     db = db.Parent;
                 }
-                return FPath;
+                return RecPath;
             }
         }
 
@@ -97,12 +97,12 @@ namespace SelsaLin
             if (LoadRec == null) throw new Exception("Не указана статическая функция для загрузки записей по расширениям 'LoadRec'");
             this.Parent = Parent;
             Name = st.LoadStr();
-            bool dbb = st.LoadBool();
-            if (dbb)
+            bool bDir = st.LoadBool();
+            if (bDir)
             {
                 IsDirectory = true;
-                int e = st.LoadInt(); // Количество дочерних элементов
-                for (int i = 0; i < e; i++)
+                int cnt = st.LoadInt(); // Количество дочерних элементов
+                for (int i = 0; i < cnt; i++)
                 {
                     string ext = st.LoadStr();
                     // Items is non-null here because IsDirectory was just set to true.
@@ -329,7 +329,7 @@ namespace SelsaLin
                 DBItem mDb = srcDir.Items[mind];                
                 int newInd = destDir.IndexOfRecord(mDb.NameExt);
                 bool appendToOldDir = false;
-                bool bResolted = true;
+                bool bResolved = true;
                 if (newInd!= -1)//Такой элемент уже есть (каталог, файл)
                 {                    
                     DBItem oldDb = destDir.Items[newInd];
@@ -338,13 +338,13 @@ namespace SelsaLin
                     ActionWithDupl AWD = GetActionWithDupl(oldDb, mDb);
                     if (AWD == ActionWithDupl.AppendItems)// Переносим дочерние объекты
                     {
-                        bResolted = false;
+                        bResolved = false;
                         List<int> mList = new List<int>();
                         for (int j = 0; j < mDb.Items.Count; j++) mList.Add(j);
                         // Merges children recursively into the existing folder. The item counts as
                         // done only if every child was handled.
                         List<int> rList = mDb.CopyItems(mList, oldDb, GetActionWithDupl, BeforeMoveItemEvent, AfterMoveItemEvent, bMove);                        
-                        if (rList.Count == mList.Count) bResolted = true;
+                        if (rList.Count == mList.Count) bResolved = true;
                         appendToOldDir = true;
                     }
                     else if (AWD == ActionWithDupl.Replace)// Заменяем старый
@@ -361,7 +361,7 @@ namespace SelsaLin
                 }
                 // A partly merged folder is left out, so a move does not remove it from the
                 // source.
-                if (bResolted)
+                if (bResolved)
                 {
                     retList.Add(mind);
                     moveDBList.Add(mDb);
