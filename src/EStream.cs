@@ -94,15 +94,14 @@ namespace SelsaLin
         /// </summary>
         public Bitmap LoadBmp()
         {
-            // This local w shadows the writer field inside this method.
-            int w = LoadInt();
-            int h = LoadInt();
+            int width = LoadInt();
+            int height = LoadInt();
             PixelFormat pf = (PixelFormat)LoadInt();
             byte[] buf = LoadBuf();
 
             // The bitmap is created with its default format, then locked in the saved format, so
             // the pixel bytes are laid out as they were saved.
-            Bitmap bitm = new Bitmap(w, h);
+            Bitmap bitm = new Bitmap(width, height);
             Rectangle rect = new Rectangle(0, 0, bitm.Width, bitm.Height);
             BitmapData bmpData = bitm.LockBits(rect, ImageLockMode.ReadWrite, pf);
             IntPtr ptr = bmpData.Scan0;
