@@ -344,32 +344,32 @@ namespace SelsaLin
             {
                 if (x < plX && y < plY)
                     for (int i = 1; i <= h; i++)
-                        Points.Add(new Point(plX - (int)(i * ((double)w / (double)h)), plY - i));
+                        Points.Add(new Point(plX - (int)(i * ((double)w / h)), plY - i));
                 if (x > plX && y > plY)
                     for (int i = 1; i <= h; i++)
-                        Points.Add(new Point(plX + (int)(i * ((double)w / (double)h)), plY + i));
+                        Points.Add(new Point(plX + (int)(i * ((double)w / h)), plY + i));
                 if (x > plX && y < plY)
                     for (int i = 1; i <= h; i++)
-                        Points.Add(new Point(plX + (int)(i * ((double)w / (double)h)), plY - i));
+                        Points.Add(new Point(plX + (int)(i * ((double)w / h)), plY - i));
                 if (x < plX && y > plY)
                     for (int i = 1; i <= h; i++)
-                        Points.Add(new Point(plX - (int)(i * ((double)w / (double)h)), plY + i));
+                        Points.Add(new Point(plX - (int)(i * ((double)w / h)), plY + i));
             }
             if (w > h)
             {
 
                 if (x < plX && y < plY)
                     for (int i = 1; i <= w; i++)
-                        Points.Add(new Point(plX - i, plY - (int)(i * ((double)h / (double)w))));
+                        Points.Add(new Point(plX - i, plY - (int)(i * ((double)h / w))));
                 if (x > plX && y > plY)
                     for (int i = 1; i <= w; i++)
-                        Points.Add(new Point(plX + i, plY + (int)(i * ((double)h / (double)w))));
+                        Points.Add(new Point(plX + i, plY + (int)(i * ((double)h / w))));
                 if (x > plX && y < plY)
                     for (int i = 1; i <= w; i++)
-                        Points.Add(new Point(plX + i, plY - (int)(i * ((double)h / (double)w))));
+                        Points.Add(new Point(plX + i, plY - (int)(i * ((double)h / w))));
                 if (x < plX && y > plY)
                     for (int i = 1; i <= w; i++)
-                        Points.Add(new Point(plX - i, plY + (int)(i * ((double)h / (double)w))));
+                        Points.Add(new Point(plX - i, plY + (int)(i * ((double)h / w))));
             }
             return Points;
         }
