@@ -200,7 +200,7 @@ namespace SelsaLin
                 {
                     // The mask b walks 1,2,4..128 and resets, so bit i is taken from byte i/8
                     // starting at the low-order bit.
-                    mas[i] = ((buf[n + (i / 8)] & b) == 0) ? false : true;
+                    mas[i] = (buf[n + (i / 8)] & b) != 0;
                     b *= 2;
                     if (b == 256) b = 1;
                 }
